@@ -718,7 +718,7 @@ namespace RevitToSCAD2012O
                     AngleWas = 0;
                 else if (Math.Abs(a1 - 90) <= 0.01 || Math.Abs(a1 - 270) <= 0.01)
                     {
-                        VN[MNi] = 90;
+                        VN[MNi] = Math.Round(a1);
                         MN[MNi] = i;
                         MNi++;
                         AngleWas = 0;
@@ -974,6 +974,7 @@ namespace RevitToSCAD2012O
                 if (!wasbadwall)
                 {
                     wasbadwall = true;
+                    dlg.ShowDialog();
                     par = dlg.pra;
                 }
 
