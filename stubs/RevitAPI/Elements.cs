@@ -179,7 +179,7 @@ namespace Autodesk.Revit.DB
 	public class FilteredElementCollector
 	{
 		private Document document;
-		private Type type = typeof(Element);
+		private Type type;
 
 		public FilteredElementCollector(Document document)
 		{
