@@ -626,7 +626,7 @@ namespace RevitToSCAD2012O
             }
             catch
             {
-                return;
+                throw;
             }
             Profile pr = AMSP.GetSweptProfile();
             CurveArray cur = pr.Curves;
@@ -1787,40 +1787,46 @@ namespace RevitToSCAD2012O
             i = 0;
             if (selectedElements.Size > 0)
             {
-                foreach (Element el in selectedElements)
+                try
                 {
-                    i++;
-                    if (i == selectedElements.Size)
+                    foreach (Element el in selectedElements)
+                    {
                         i++;
-                    if (el.GetType() == typeof(Autodesk.Revit.DB.Wall))
-                    {
-                        Wall(el);
-                    }
+                        if (i == selectedElements.Size)
+                            i++;
+                        if (el.GetType() == typeof(Autodesk.Revit.DB.Wall))
+                        {
+                            Wall(el);
+                        }
 
-                    if (el.GetType() == typeof(Autodesk.Revit.DB.Floor))
-                    {
-                        Floor(el);
-                    }
+                        if (el.GetType() == typeof(Autodesk.Revit.DB.Floor))
+                        {
+                            Floor(el);
+                        }
 
-                    if (el.GetType() == typeof(Autodesk.Revit.DB.CeilingAndFloor))
-                    {
-                        CeilingAndFloor(el);
-                    }
+                        if (el.GetType() == typeof(Autodesk.Revit.DB.CeilingAndFloor))
+                        {
+                            CeilingAndFloor(el);
+                        }
 
-                    if (el.GetType() == typeof(Autodesk.Revit.DB.ContFooting))
-                    {
-                        ContFooting(el);
-                    }
+                        if (el.GetType() == typeof(Autodesk.Revit.DB.ContFooting))
+                        {
+                            ContFooting(el);
+                        }
 
-                    if (el.GetType() == typeof(Autodesk.Revit.DB.FamilyInstance))
-                    {
-                        FamilyInstance(el);
-                    }
+                        if (el.GetType() == typeof(Autodesk.Revit.DB.FamilyInstance))
+                        {
+                            FamilyInstance(el);
+                        }
 
-                    sw.Flush();
+                        sw.Flush();
+                    }
                 }
-                sw.Close();
-                fs.Close();
+                finally
+                {
+                    sw.Close();
+                    fs.Close();
+                }
 
                 return Result.Succeeded;
 

@@ -174,6 +174,7 @@ namespace RevitToSCAD2012O.Tests
 					new XYZ(-0.5, -0.5, 0), new XYZ(-0.03, -0.5, 0), new XYZ(-0.03, 0.5, 0), new XYZ(-0.5, 0.5, 0))), concrete);
 			Program.NewFrame(doc, "Triangle", StructuralType.Beam, axis, new Line(b0, b1),
 				Program.Section(Program.Loop(new XYZ(0, 1, 0), new XYZ(0.5, -1, 0), new XYZ(-0.5, -1, 0))), noWeight);
+			Program.NewFrame(doc, "No profile", StructuralType.Beam, axis, new Line(b0, b1), null, concrete);
 
 			Assert.Equal(Result.Succeeded, Export(doc));
 
@@ -185,6 +186,7 @@ namespace RevitToSCAD2012O.Tests
 			Assert.Equal(new[] { "2", "0.500000000", "0.018288000 0.365760000 0.304800000 0.030480000 0.304800000 0.030480000", Concrete }, section(3));
 			Assert.Equal(new[] { "0", "0.00000", "0.609600000 0.304800000",
 				"30000000000.000000000 30000000000.000000000 30000000000.000000000 -1 0.200000000 0.200000000 0.200000000 " }, section(4));
+			Assert.Equal(new[] { "0", "0.00000", "0 0", Concrete, "No profile" }, lines.Skip(7 * 5 + 2).Take(5));
 		}
 
 		[Fact]
