@@ -1,4 +1,4 @@
-namespace RevitToSCAD2012O
+﻿namespace RevitToSCAD2012O
 {
     using System;
     using System.Collections;
@@ -619,15 +619,7 @@ namespace RevitToSCAD2012O
         {
             int prr, j, i;
             double a, a1, a2, ang;
-            AnalyticalModelSweptProfile AMSP = null;
-            try
-            {
-                AMSP = AM.GetSweptProfile();
-            }
-            catch
-            {
-                throw;
-            }
+            AnalyticalModelSweptProfile AMSP = AM.GetSweptProfile();
             Profile pr = AMSP.GetSweptProfile();
             CurveArray cur = pr.Curves;
             
@@ -764,7 +756,6 @@ namespace RevitToSCAD2012O
                         writeAngle(loc, el);
                         prr = MN[3] + 1;
                         a = DlinaOtr(CA.get_Item(prr).get_EndPoint(0), CA.get_Item(prr).get_EndPoint(1));
-                        prr = MN[3] + 1;
                         j = 0;
                         vs1 = Seredina(CA.get_Item(prr).get_EndPoint(0), CA.get_Item(prr).get_EndPoint(1));
                         vs2 = Seredina(CA.get_Item(j).get_EndPoint(0), CA.get_Item(j).get_EndPoint(1));
