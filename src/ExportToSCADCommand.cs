@@ -203,16 +203,12 @@
         {
             if (toch.Count <= 3)
                 return true;
-            XYZ p1 = new XYZ();
-            XYZ p2 = new XYZ();
-            XYZ p3 = new XYZ();
-            XYZ p4 = new XYZ();
-            p1 = (XYZ)toch[0];
-            p2 = (XYZ)toch[1];
-            p3 = (XYZ)toch[2];
+            XYZ p1 = (XYZ)toch[0];
+            XYZ p2 = (XYZ)toch[1];
+            XYZ p3 = (XYZ)toch[2];
             for (int i = 3; i < toch.Count; i++)
             {
-                p4 = (XYZ)toch[i];
+                XYZ p4 = (XYZ)toch[i];
                 if (!Plosk(p1, p2, p3, p4))
                     return false;
             }
@@ -448,9 +444,7 @@
             }
 
             writePolygon((List<XYZ>)contur[jj]);
-            int kk;
-            kk = contur.Count - 1;
-            sw.WriteLine(kk.ToString());
+            sw.WriteLine((contur.Count - 1).ToString());
             for (int i = 0; i < jj; i++)
                 writePolygon((List<XYZ>)contur[i]);
             for (int i = jj + 1; i < contur.Count; i++)
@@ -1293,9 +1287,6 @@
             }            
             catch
             {
-                int k;
-                k = 0;
-                k++;
             }
         }
 
@@ -1452,9 +1443,7 @@
                 }
 
                 writePolygon((List<XYZ>)contur[jj]);
-                int kk;
-                kk = contur.Count - 1;
-                sw.WriteLine(kk.ToString());
+                sw.WriteLine((contur.Count - 1).ToString());
                 for (i = 0; i < jj; i++)
                     writePolygon((List<XYZ>)contur[i]);
                 for (i = jj + 1; i < contur.Count; i++)
@@ -1497,9 +1486,8 @@
             writeName(el);
  
             //выводим толщину пола
-            Floor floor1 = el as Floor;
             double thfl = 0;
-            Parameter aa = floor1.get_Parameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM);
+            Parameter aa = floor.get_Parameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM);
             if (aa != null)
             {
                 thfl = aa.AsDouble();
@@ -1508,7 +1496,7 @@
             sw.WriteLine(thfl.ToString("n", ni));
 
             IList<CompoundStructureLayer> CompStructLayers;
-            CompStructLayers = floor1.FloorType.GetCompoundStructure().GetLayers();
+            CompStructLayers = floor.FloorType.GetCompoundStructure().GetLayers();
 
             CompoundStructureLayer myLayer;
             myLayer = CompStructLayers[0];
@@ -1774,17 +1762,12 @@
             UnitSys = (int)ComDat.Application.ActiveUIDocument.Document.DisplayUnitSystem;
             ElementSet selectedElements = ComDat.Application.ActiveUIDocument.Selection.Elements;
 
-            int i;
-            i = 0;
             if (selectedElements.Size > 0)
             {
                 try
                 {
                     foreach (Element el in selectedElements)
                     {
-                        i++;
-                        if (i == selectedElements.Size)
-                            i++;
                         if (el.GetType() == typeof(Autodesk.Revit.DB.Wall))
                         {
                             Wall(el);
@@ -1841,9 +1824,6 @@
 
                     catch
                     {
-                        int k;
-                        k = 0;
-                        k++;
                     }
                 }
 
@@ -1863,9 +1843,6 @@
 
                     catch
                     {
-                        int k;
-                        k = 0;
-                        k++;
                     }
                 }
 
@@ -1884,9 +1861,6 @@
 
                     catch
                     {
-                        int k;
-                        k = 0;
-                        k++;
                     }
                 }
 
