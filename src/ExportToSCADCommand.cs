@@ -153,7 +153,7 @@
         /// Converts feet to metres. The precision argument is ignored, because the 9-decimal format
         /// applies to every value.
         /// </summary>
-        public string PointToStr(XYZ point, int to)
+        public string PointToStr(XYZ point, int toch)
         {
             string result;
             result = (point.X * FeetToMetr).ToString("n", ni) + " " + (point.Y * FeetToMetr).ToString("n", ni) + " " + (point.Z * FeetToMetr).ToString("n", ni);
@@ -461,8 +461,8 @@
         {
             int l, r, u, d;
             XYZ P;
-            XYZ leftup = new XYZ();
-            XYZ rightdown = new XYZ();
+            XYZ rightup = new XYZ();
+            XYZ leftdown = new XYZ();
 
             List<XYZ> points = new List<XYZ>();
             XYZ pp;
@@ -477,8 +477,8 @@
             l = r = d = u = 0;
 
             P = Seredina(points[0], points[1]);
-            rightdown = new XYZ(P.X, P.Y, rightdown.Z);
-            leftup = new XYZ(P.X, P.Y, leftup.Z);
+            leftdown = new XYZ(P.X, P.Y, leftdown.Z);
+            rightup = new XYZ(P.X, P.Y, rightup.Z);
             pp = points[0];
             points.Add(pp);
 
@@ -486,58 +486,58 @@
             {
                 P = Seredina(points[i], points[i + 1]);
 
-                if (P.X <= rightdown.X)
+                if (P.X <= leftdown.X)
                 {
-                    rightdown = new XYZ(P.X, rightdown.Y, rightdown.Z);
-                    d = i;
-                }
-                if (P.Y < rightdown.Y)
-                {
-                    rightdown = new XYZ(rightdown.X, P.Y, rightdown.Z);
-                    u = i;
-                }
-
-                if (P.X > leftup.X)
-                {
-                    leftup = new XYZ(P.X, leftup.Y, leftup.Z);
+                    leftdown = new XYZ(P.X, leftdown.Y, leftdown.Z);
                     l = i;
                 }
-                if (P.Y > leftup.Y)
+                if (P.Y < leftdown.Y)
                 {
-                    leftup = new XYZ(leftup.X, P.Y, leftup.Z);
+                    leftdown = new XYZ(leftdown.X, P.Y, leftdown.Z);
+                    d = i;
+                }
+
+                if (P.X > rightup.X)
+                {
+                    rightup = new XYZ(P.X, rightup.Y, rightup.Z);
                     r = i;
+                }
+                if (P.Y > rightup.Y)
+                {
+                    rightup = new XYZ(rightup.X, P.Y, rightup.Z);
+                    u = i;
                 }
             }
 
             int kk = 0;
             double max;
 
-            max = DlinaOtr(points[d], points[d + 1]);
-            double lll = DlinaOtr(points[l], points[l + 1]);
-            if (lll > max)
+            max = DlinaOtr(points[l], points[l + 1]);
+            double len = DlinaOtr(points[r], points[r + 1]);
+            if (len > max)
             {
                 kk = 1;
-                max = lll;
+                max = len;
             }
-            lll = DlinaOtr(points[u], points[u + 1]);
-            if (lll > max)
+            len = DlinaOtr(points[d], points[d + 1]);
+            if (len > max)
             {
                 kk = 2;
-                max = lll;
+                max = len;
             }
-            lll = DlinaOtr(points[r], points[r + 1]);
-            if (lll > max)
+            len = DlinaOtr(points[u], points[u + 1]);
+            if (len > max)
             {
                 kk = 3;
-                max = lll;
+                max = len;
             }
 
             switch (kk)
             {
-                case 0: return d;
-                case 1: return l;
-                case 2: return u;
-                case 3: return r;
+                case 0: return l;
+                case 1: return r;
+                case 2: return d;
+                case 3: return u;
             }
             return -1;
         }
@@ -1060,23 +1060,23 @@
                     double x, y;
                     x = ((XYZ)points2[i]).X;
                     y = ((XYZ)points2[i]).Y;
-                    double[,] prrrr = new double [100,2];
+                    double[,] ends = new double [100,2];
                     int j = 0;
                     for (int ii = 0; ii < prr1.Count; ii++)
                     {
                         if (Math.Abs(((XYZ)points1[((rebro)prr1[ii]).x]).X - x) < 0.00001 &&
                              Math.Abs(((XYZ)points1[((rebro)prr1[ii]).x]).Y - y) < 0.00001 )
                         {
-                            prrrr[j, 0] = ((XYZ)points1[((rebro)prr1[ii]).y]).X;
-                            prrrr[j, 1] = ((XYZ)points1[((rebro)prr1[ii]).y]).Y;
+                            ends[j, 0] = ((XYZ)points1[((rebro)prr1[ii]).y]).X;
+                            ends[j, 1] = ((XYZ)points1[((rebro)prr1[ii]).y]).Y;
                             j++;
                         }
                         else
                             if (Math.Abs(((XYZ)points1[((rebro)prr1[ii]).y]).X - x) < 0.00001 &&
                              Math.Abs(((XYZ)points1[((rebro)prr1[ii]).y]).Y - y) < 0.00001)
                             {
-                                prrrr[j, 0] = ((XYZ)points1[((rebro)prr1[ii]).x]).X;
-                                prrrr[j, 1] = ((XYZ)points1[((rebro)prr1[ii]).x]).Y;
+                                ends[j, 0] = ((XYZ)points1[((rebro)prr1[ii]).x]).X;
+                                ends[j, 1] = ((XYZ)points1[((rebro)prr1[ii]).x]).Y;
                                 j++;
                             }
                     }
@@ -1088,9 +1088,9 @@
                         jj = ki + 1;
                         for (; jj < j; jj++)
                         {
-                            if ((prrrr[ki, 0] - x) * (prrrr[jj, 0] - x) +
-                                (prrrr[ki, 1] - y) * (prrrr[jj, 1] - y) < 0 && Math.Abs((prrrr[ki, 0] - x) * (prrrr[jj, 0] - x) +
-                                (prrrr[ki, 1] - y) * (prrrr[jj, 1] - y) ) > 0.00001)
+                            if ((ends[ki, 0] - x) * (ends[jj, 0] - x) +
+                                (ends[ki, 1] - y) * (ends[jj, 1] - y) < 0 && Math.Abs((ends[ki, 0] - x) * (ends[jj, 0] - x) +
+                                (ends[ki, 1] - y) * (ends[jj, 1] - y) ) > 0.00001)
                                 break;
                         }
                     }
