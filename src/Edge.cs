@@ -3,8 +3,7 @@ using Autodesk.Revit.DB;
 namespace RevitToSCAD2012O
 {
 	/// <summary>
-	/// Value type holding two XYZ references. A default Edge has both null, and copies share the
-	/// same XYZ objects.
+	/// An edge given by its first and second end points.
 	/// </summary>
 	public struct Edge
 	{

@@ -1,7 +1,7 @@
 namespace RevitToSCAD2012O
 {
 	/// <summary>
-	/// A default instance has zero len, zero cha and false razbit. No ranges are checked here.
+	/// The options Form1 returns for non-planar walls: a length, a count and whether to split.
 	/// </summary>
 	public struct FromForm
 	{

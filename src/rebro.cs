@@ -1,7 +1,7 @@
 namespace RevitToSCAD2012O
 {
 	/// <summary>
-	/// Plain int pair that defaults to 0,0. Nothing orders x and y or keeps them distinct.
+	/// An edge given by the indices of its two end points in a point list.
 	/// </summary>
 	public struct rebro
 	{
