@@ -1,4 +1,4 @@
-﻿namespace RevitToSCAD2012O
+namespace RevitToSCAD2012O
 {
     using System;
     using System.Collections;
